@@ -66,7 +66,7 @@ public class AccessRecordController : DataviewApiController<StatisticsAccessReco
             {
                 DbClient.Updateable<StatisticsAccessRecord>().Where(sar => sar.AccessId == vo.AccessId
                                                                            && sar.ClientNo == vo.ClientNo).SetColumns(sar => sar.Status == 1).SetColumns(sar => sar.Duration ==
-                    (DateTime.Now - sar.CreatedAt).Value.Seconds).SetColumns(sar=>sar.UpdatedAt == DateTime.Now).ExecuteCommand();
+                    (int)(DateTime.Now - sar.CreatedAt).Value.TotalSeconds).SetColumns(sar=>sar.UpdatedAt == DateTime.Now).ExecuteCommand();
 
             }
             else

@@ -15,7 +15,7 @@ namespace BelraNo.AppStatistics.Controllers;
 [UnifyProvider("MK")]
 [AllowAnonymous]
 [ApiDescriptionSettings(Order = 90)]
-[Route("[controller]")]
+[Route("[controller]/[action]")]
 public class StatisticsTestController : ControllerBase
 {
     private SmStatisticsReportService SmStatisticsReportService;
