@@ -44,8 +44,8 @@ namespace BelraNo.Authorization
     public interface IAuthenticationServiceProvider { long? GetAuthUserId(); }
 
     /// <summary>登录用户：NameIdentifier 声明</summary>
-    public class AuthenticationServiceProvider(IHttpContextAccessor accessor) : IAuthenticationServiceProvider
+    public class AuthenticationServiceProvider : IAuthenticationServiceProvider
     {
-        public long? GetAuthUserId() => long.TryParse(accessor.HttpContext?.User.FindFirst(ClaimTypes.NameIdentifier)?.Value, out var id) ? id : null;
+        public long? GetAuthUserId() => long.TryParse(MkApp.HttpContext?.User.FindFirst(ClaimTypes.NameIdentifier)?.Value, out var id) ? id : null;
     }
 }
