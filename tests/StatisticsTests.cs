@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using SqlSugar;
 using Xunit;
 
 namespace BelraNo.AppStatistics.Tests;
@@ -10,8 +11,9 @@ namespace BelraNo.AppStatistics.Tests;
 /// <summary>经 HTTP 驱动整个程序，每个测试一个临时数据库</summary>
 public class StatisticsTests
 {
-    readonly HttpClient client = new WebApplicationFactory<Program>()
-        .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:Statistics", $"Data Source={Path.GetTempFileName()}")).CreateClient();
+    readonly string db = $"Data Source={Path.GetTempFileName()}";
+    HttpClient client => field ??= new WebApplicationFactory<Program>()
+        .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:Statistics", db)).CreateClient();
 
     async Task Pixel(string query, string? clientId = null) => Assert.Equal("image/gif",
         (await client.SendAsync(new(HttpMethod.Get, "/mk/app/statistics/" + query) { Headers = { { "client-id", clientId } } })).Content.Headers.ContentType!.MediaType);
@@ -38,7 +40,10 @@ public class StatisticsTests
     public async Task PixelsStoreAccessesAndEventsOfRegisteredApps()
     {
         await Feed();
-        Assert.Equal("acc1,c1,/home,1,1;acc2,c1,/cart,0,0;acc3,c2,/home,0,0", await Rows("/AccessRecord", "accessId", "clientNo", "path", "status", "newClient"));
+        ((ISqlSugarClient)new SqlSugarClient(db)).Updateable<Data.Entity.StatisticsAccessRecord>()
+            .SetColumns(r => r.CreatedAt == DateTime.Now.AddMinutes(-2)).ExecuteCommand();
+        await Pixel("a.gif?k=k1&cn=c1&chn=web&a=acc1&p=%2Fhome");
+        Assert.Equal("acc1,c1,/home,1,1,120;acc2,c1,/cart,0,0,0;acc3,c2,/home,0,0,0", await Rows("/AccessRecord", "accessId", "clientNo", "path", "status", "newClient", "duration"));
         Assert.Equal("buy,c2,/cart;buy,c1,/home", await Rows("/EventRecord", "eventName", "clientNo", "path"));
         Assert.Equal("buy", await Rows("/Event", "name"));
     }
