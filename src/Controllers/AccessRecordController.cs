@@ -56,7 +56,6 @@ public class AccessRecordController : DataviewApiController<StatisticsAccessReco
 
 
 
-            var refereIUri = vo.RefererUri;
             var ip = MkApp.HttpContext?.GetRemoteIpAddressToIPv4();
             var routeData = MkApp.HttpContext?.GetRouteData();
 
@@ -98,7 +97,7 @@ public class AccessRecordController : DataviewApiController<StatisticsAccessReco
                         ClientNo = vo.ClientNo,
                         NewClient = client != null ? 0 : 1,
                         Path = vo.Path,
-                        RefererUri = refereIUri,
+                        RefererUri = vo.RefererUri,
                         Status = 0,
                         Duration = 0,
                         Area = routeData?.DataTokens["area"]?.ToString(),
