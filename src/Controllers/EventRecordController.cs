@@ -50,19 +50,17 @@ public class EventRecordController : DataviewApiController<StatisticsEventRecord
         {
 
 
-            var r = MkApp.HttpContext?.Request;
+            var request = MkApp.HttpContext?.Request;
             var app = DbClient.Queryable<StatisticsApp>().Where(a => a.Key == vo.AppKey).First();
             if (app != null)
             {
-                var referer = r?.Headers["request-from"].ToString();
-                var ip = MkApp.HttpContext?.GetRemoteIpAddressToIPv4();
                 var client = DbClient.Queryable<StatisticsClient>().Where(sc => sc.ClientNo == vo.ClientNo).First();
                 if (client == null)
                 {
                     DbClient.Insertable<StatisticsClient>(new StatisticsClient()
                         {
                             ClientNo = vo.ClientNo,
-                            UserAgent = r?.Headers.UserAgent.ToString()
+                            UserAgent = request?.Headers.UserAgent.ToString()
                             
                         })
                         .ExecuteReturnSnowflakeId();
