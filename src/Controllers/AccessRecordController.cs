@@ -83,8 +83,8 @@ public class AccessRecordController : DataviewApiController<StatisticsAccessReco
                 }
                 else
                 {
-                    DbClient.Updateable<StatisticsClient>().SetColumns(a => a.UpdatedAt == DateTime.Now)
-                        .Where(a => a.Id == client.Id)
+                    DbClient.Updateable<StatisticsClient>().SetColumns(sc => sc.UpdatedAt == DateTime.Now)
+                        .Where(sc => sc.Id == client.Id)
                         .ExecuteCommand();
                 }
                 var memberId = AuthenticationServiceProvider.GetAuthUserId();
